@@ -50,6 +50,7 @@ public class GameManager : MonoBehaviour {
 
     private PlayerMovement playerScript;
     public GameObject bgParticles;
+    public GameObject closeCallParticles;
 
     [Range(0f, 100f)]
     public float chanceOfPowerup = 50f;
@@ -190,6 +191,14 @@ public class GameManager : MonoBehaviour {
         var plusCoinsObject = Instantiate(plusCoins, Vector3.up * 20f, Quaternion.identity);
     }
 
+    /// <summary>
+    /// the play button, also for playing again
+    /// </summary>
+    public void PlayGame() {
+        SetState(State.AdventureMode);
+        PrepareTheNewGame();
+    }
+
     public void PrepareTheNewGame() {
 
         if (lineSpawnerObject) {
@@ -214,6 +223,11 @@ public class GameManager : MonoBehaviour {
         if (!playerObject) {
             playerObject = Instantiate(player, Vector3.zero, Quaternion.identity);
             playerScript = playerObject.GetComponent<PlayerMovement>();
+            playerScript.gameEndDelegate += position => StartCoroutine(OnGameEndScoreCoroutine());
+            playerScript.closeCallSwitchDelegate += position => {
+                closeCallParticles.transform.position = position;
+                closeCallParticles.GetComponent<ParticleSystem>().Play();
+            };
         }
 
         playerObjectRenderer = playerObject.GetComponent<MeshRenderer>();

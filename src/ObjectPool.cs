@@ -4,6 +4,7 @@ using UnityEngine;
 
 public enum PowerupTypes { invincibility, doublePoints, shrink, slowmo, plusCoins, minusCoins };
 public enum TypeOfLine { Straight, Diagl, Diagr, Left, Right, Both};
+public interface IPooledObject { void OnObjectSpawn(); }
 
 /// <summary>
 /// Per-type queues of inactive parts. A type's queue only exists once something of that type has

@@ -83,6 +83,9 @@ public class PlayerMovement : MonoBehaviour
                 }
                 break;
         }
+
+        // The camera, with the triggers that recycle the track, follows the player.
+        Camera.main.transform.position = transform.position + new Vector3(0, -6, -10);
     }
 
     bool GetLineSpawner()
