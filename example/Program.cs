@@ -32,6 +32,8 @@ public static class Program
             Application.persistentDataPath = saveDir;
         }
         Scene.Build();
+        // The first frame shows before any button can be pressed.
+        Engine.Step(Frame);
         Console.WriteLine("Game loaded; save folder " + Application.persistentDataPath + ". Commands: play, tap, wait S, pause, resume, background N, line N, player N, buy ITEM, bloom on|off, leaderboard, reset, status, quit.");
 
         string line;

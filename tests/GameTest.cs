@@ -21,7 +21,7 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(saveDir);
         Application.persistentDataPath = saveDir;
         UnityEngine.Random.InitState(7);
-        scene = Scene.Build();
+        Load();
     }
 
     protected static GameManager gm => GameManager.Instance;
@@ -32,13 +32,25 @@ public abstract class GameTest : IDisposable
     protected void Restart()
     {
         Engine.Clear();
-        scene = Scene.Build();
+        Load();
     }
 
-    protected static void Run(float seconds, Func<bool> until = null)
+    // The scene loads, then shows its first frame before any button can be pressed.
+    void Load()
+    {
+        scene = Scene.Build();
+        Engine.Step(1f / 60f);
+    }
+
+    // Runs frames for some seconds, or until a condition holds; safe keeps every junction open.
+    protected static void Run(float seconds, Func<bool> until = null, bool safe = false)
     {
         for (int i = 0; i < seconds * 60 && !(until?.Invoke() ?? false); i++)
         {
+            if (safe)
+            {
+                OpenJunctions();
+            }
             Engine.Step(1f / 60f);
         }
     }
@@ -48,6 +60,11 @@ public abstract class GameTest : IDisposable
         Input.PressKey(KeyCode.Space);
         Engine.Step(1f / 60f);
     }
+
+    protected static bool IsJunction(LinePart part) => part.CompareTag("Switch") || part.CompareTag("BothSwitch");
+
+    // The next Left or Right junction whose start the player has not reached.
+    protected static LinePart NextSwitch() => Parts.First(part => part.CompareTag("Switch") && part.transform.position.y < player.transform.position.y);
 
     protected static LinePart[] Parts => LineSpawner.Instance.listOfParts.Select(part => part.GetComponent<LinePart>()).ToArray();
 
