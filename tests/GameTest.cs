@@ -55,6 +55,13 @@ public abstract class GameTest : IDisposable
         }
     }
 
+    // The Play button; the new track is built on the next frame.
+    protected static void Play()
+    {
+        gm.PlayGame();
+        Engine.Step(1f / 60f);
+    }
+
     protected static void Tap()
     {
         Input.PressKey(KeyCode.Space);

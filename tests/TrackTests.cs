@@ -78,8 +78,7 @@ public class TrackTests : GameTest
     [Fact]
     public void PartsLeavingTheTopAreReusedAndTheTrackAheadKeepsItsLength()
     {
-        gm.PlayGame();
-        Engine.Step(1f / 60f);
+        Play();
         GameObject[] first = LineSpawner.Instance.listOfParts.ToArray();
         float ahead = first.Last().transform.position.y - player.transform.position.y;
 
