@@ -10,6 +10,7 @@ public class LaunchTests : GameTest
     {
         Assert.True(File.Exists(Path.Combine(saveDir, "playerData.dat")));
         Assert.Equal(GameManager.State.Menu, gm.CurrentState);
+        Assert.True(Social.localUser.authenticated);
         Assert.Equal(gm.backgrounds[0].GetComponent<Image>().color, Camera.main.backgroundColor);
         Assert.Equal(gm.lineColors[0].GetComponent<Image>().color, gm.lineMaterial.color);
         Assert.False(gm.backgrounds[1].transform.GetChild(0).gameObject.activeSelf);
