@@ -33,8 +33,8 @@ public class PowerupManager : MonoBehaviour
 
     void Update()
     {
-        // Adds the score gained since the last frame once more.
-        if (doublePoints)
+        // Adds the score gained in play since the last frame once more.
+        if (doublePoints && GameManager.Instance.CurrentState == GameManager.State.AdventureMode)
         {
             GameManager.Instance.score += GameManager.Instance.score - lastScore;
         }
