@@ -135,8 +135,8 @@ public static class Program
         if (pm.tapsNeededToUnblock > 0) powerups.Add(pm.tapsNeededToUnblock + " taps to unblock");
 
         return string.Format(CultureInfo.InvariantCulture,
-            "state {0}{1}, score {2:0}, speed {3:0.00}\ncoins this run {4}, total coins {5}, highscore {6}\nplayer {7}; {8}\npowerups: {9}\nselected colours: background {10}, line {11}, player {12}; bloom {13}",
-            gm.CurrentState, gm.gamePaused ? " (paused)" : "", gm.score, player ? player.speed : 0f,
+            "state {0}{1}, score {2}, speed {3:0.00}\ncoins this run {4}, total coins {5}, highscore {6}\nplayer {7}; {8}\npowerups: {9}\nselected colours: background {10}, line {11}, player {12}; bloom {13}",
+            gm.CurrentState, gm.gamePaused ? " (paused)" : "", (int)gm.score, player ? player.speed : 0f,
             gm.currentCoins, gm.TotalCoins, gm.Highscore,
             player ? "at " + player.transform.position : "gone", NextJunction(player),
             powerups.Count > 0 ? string.Join(", ", powerups) : "none",

@@ -155,10 +155,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -260,11 +256,7 @@ namespace UnityEngine
             set => localPosition = parentTransform == null ? value : value - parentTransform.position;
         }
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
+        public Transform parent => parentTransform;
 
         public int childCount => children.Count;
 
