@@ -138,12 +138,12 @@ public static class Program
             "state {0}{1}, score {2}, speed {3:0.00}\ncoins this run {4}, total coins {5}, highscore {6}\nplayer {7}; {8}\npowerups: {9}\nselected colours: background {10}, line {11}, player {12}; bloom {13}",
             gm.CurrentState, gm.gamePaused ? " (paused)" : "", (int)gm.score, player ? player.speed : 0f,
             gm.currentCoins, gm.TotalCoins, gm.Highscore,
-            player ? "at " + player.transform.position : "gone", NextJunction(player),
+            player ? "at " + player.transform.position : "gone", NextJunction(),
             powerups.Count > 0 ? string.Join(", ", powerups) : "none",
             Selected(gm.backgrounds), Selected(gm.lineColors), Selected(gm.playerColors), gm.bloom ? "on" : "off");
     }
 
-    static string NextJunction(PlayerMovement player)
+    static string NextJunction()
     {
         foreach (GameObject part in LineSpawner.Instance.listOfParts)
         {
