@@ -20,15 +20,15 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
-            return Instantiate(original, source.transform.position, source.transform.rotation);
+            Transform source = ObjectOf(original).transform;
+            return Instantiate(original, source.position, source.rotation);
         }
 
         // Copies the original's whole hierarchy with its serialized fields; references into the
         // hierarchy point at the copies. The copy is active and its behaviours get Awake at once.
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
+            GameObject source = ObjectOf(original);
             var copies = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             GameObject copy = CopyTree(source, null, copies);
             foreach (var pair in copies)
@@ -43,6 +43,8 @@ namespace UnityEngine
             copy.SetActive(true);
             return (T)copies[original];
         }
+
+        static GameObject ObjectOf(Object original) => original as GameObject ?? ((Component)original).gameObject;
 
         static GameObject CopyTree(GameObject source, Transform parent, Dictionary<Object, Object> copies)
         {
