@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.Analytics;
@@ -412,8 +413,16 @@ public class GameManager : MonoBehaviour {
         if (File.Exists(Application.persistentDataPath + "/playerData.dat")) {
             BinaryFormatter bf = new BinaryFormatter();
             FileStream file = File.Open(Application.persistentDataPath + "/playerData.dat", FileMode.Open);
-            PlayerData data = (PlayerData)bf.Deserialize(file);
-            file.Close();
+            PlayerData data;
+            try {
+                data = (PlayerData)bf.Deserialize(file);
+            } catch (SerializationException) {
+                //an unreadable save counts as none, so the first time startup resets it
+                SetState(State.Menu);
+                return;
+            } finally {
+                file.Close();
+            }
 
             saveDataCheck = data.saveDataCheck;
 
@@ -496,6 +505,8 @@ public class GameManager : MonoBehaviour {
 
     private void ChangeColors() {
 
+        if (lineColorChangeCoroutine != null)
+            StopCoroutine(lineColorChangeCoroutine);
         lineMaterial.color = new Color(0.6f, 1f, 1f);
         lineColorChangeCoroutine = StartCoroutine(ChangeB());
 
@@ -572,6 +583,8 @@ public class GameManager : MonoBehaviour {
 
     private void ChangePlayerColors() {
 
+        if (playerColorChangeCoroutine != null)
+            StopCoroutine(playerColorChangeCoroutine);
         var startR = new Color(0.6f, 1f, 1f);
         playerObjectRenderer.sharedMaterial.color = startR;
         playerTrailRenderer.startColor = startR;

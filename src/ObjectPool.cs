@@ -30,12 +30,13 @@ public class ObjectPool : MonoBehaviour
         { 
             for (int i = 0; i < parts.Length; i++)
             {
-                // Without a pooled instance, a new one is cloned from the last prefab of the
+                // Without a pooled instance, a new one is cloned from the first prefab of the
                 // matching type; if there is none, go stays null and the GetComponent below
                 // throws.
                 if (parts[i].type == type)
                 {
                     go = Instantiate(parts[i].gameObject, position, Quaternion.identity);
+                    break;
                 }
             }
         }
@@ -53,6 +54,7 @@ public class ObjectPool : MonoBehaviour
                 if (parts[i].type == type)
                 {
                     go = Instantiate(parts[i].gameObject, position, Quaternion.identity);
+                    break;
                 }
             }
         }

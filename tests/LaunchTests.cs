@@ -26,5 +26,16 @@ public class LaunchTests : GameTest
         gm.SaveGame();
         Restart();
         Assert.Equal(500, gm.TotalCoins);
+
+        // An unreadable save file counts as none: the game starts anew and saves over it.
+        File.WriteAllText(Path.Combine(saveDir, "playerData.dat"), "not a save file");
+        Restart();
+        Assert.Equal(GameManager.State.Menu, gm.CurrentState);
+        Assert.Equal(0, gm.TotalCoins);
+        Assert.NotNull(player);
+        gm.TotalCoins = 40;
+        gm.SaveGame();
+        Restart();
+        Assert.Equal(40, gm.TotalCoins);
     }
 }

@@ -35,16 +35,26 @@ public class ShopTests : GameTest
         gm.SetBackgroundColor(0);
         Assert.Equal(ColorOf(gm.backgrounds[0]), Camera.main.backgroundColor);
 
-        gm.TotalCoins = 6200;
+        gm.TotalCoins = 6200 + 5100;
         for (int i = 1; i <= 5; i++)
         {
             gm.SetLineColor(i);
+            gm.SetPlayerColor(i);
             Run(1.1f);
         }
         Assert.Equal(0, gm.TotalCoins);
         Color cycling = gm.lineMaterial.color;
         Run(.5f);
         Assert.NotEqual(cycling, gm.lineMaterial.color);
+
+        // Picking the cycling colour again, then a plain one, leaves no cycle running.
+        gm.SetLineColor(5);
+        gm.SetPlayerColor(5);
+        gm.SetLineColor(0);
+        gm.SetPlayerColor(0);
+        Run(.5f);
+        Assert.Equal(ColorOf(gm.lineColors[0]), gm.lineMaterial.color);
+        Assert.Equal(ColorOf(gm.playerColors[0]), player.GetComponent<MeshRenderer>().sharedMaterial.color);
     }
 
     [Fact]

@@ -20,6 +20,23 @@ public class TrackTests : GameTest
         Assert.True(reused.activeSelf);
         Assert.Equal(new Vector3(0, -200, 0), reused.transform.position);
         Assert.NotNull(reused.GetComponentInChildren<Rotator>());
+
+        // With two prefabs of one type, a missing part is made once, with or without a queue.
+        CountsCopies.made = 0;
+        pool.parts[0].gameObject.AddComponent<CountsCopies>();
+        pool.parts = new[] { pool.parts[0], pool.parts[0] };
+        pool.GetFromPool(TypeOfLine.Straight, Vector3.zero);
+        pool.AddToPool(TypeOfLine.Straight, pool.GetFromPool(TypeOfLine.Straight, Vector3.zero));
+        pool.GetFromPool(TypeOfLine.Straight, Vector3.zero);
+        pool.GetFromPool(TypeOfLine.Straight, Vector3.zero);
+        Assert.Equal(3, CountsCopies.made);
+    }
+
+    class CountsCopies : MonoBehaviour
+    {
+        public static int made;
+
+        void Awake() => made++;
     }
 
     [Fact]
