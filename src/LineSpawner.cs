@@ -48,7 +48,7 @@ public class LineSpawner : MonoBehaviour
 
         // Stores and zeroes the straight pickup chance so the opening straights never carry
         // pickups, then restores it.
-        float storeGPCoSValue = GameManager.Instance.chanceOfPowerupOnStraight;
+        float storedChanceOfPowerupOnStraight = GameManager.Instance.chanceOfPowerupOnStraight;
         GameManager.Instance.chanceOfPowerupOnStraight = 0;
 
         for (int i = 0; i < startStraight; i++)
@@ -56,7 +56,7 @@ public class LineSpawner : MonoBehaviour
             AddSection(TypeOfLine.Straight);
         }
 
-        GameManager.Instance.chanceOfPowerupOnStraight = storeGPCoSValue;
+        GameManager.Instance.chanceOfPowerupOnStraight = storedChanceOfPowerupOnStraight;
 
         for (int i = 0; i < numOfStartingParts; i++)
         {
