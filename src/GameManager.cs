@@ -189,7 +189,7 @@ public class GameManager : MonoBehaviour {
 
         CheckPowerupUnlocks();
 
-        var plusCoinsObject = Instantiate(plusCoins, Vector3.up * 20f, Quaternion.identity);
+        Instantiate(plusCoins, Vector3.up * 20f, Quaternion.identity);
     }
 
     /// <summary>

@@ -172,27 +172,26 @@ public class PlayerMovement : MonoBehaviour
         }
 
         // Higher is slower
-        float cur_speed = speed;
         // Acceleration tapers as speed grows and stops above 9. At speeds up to 5, speed grows by
         // 0.11 per second.
         float modifier = 1.1f;
-        if (cur_speed > 9)
+        if (speed > 9)
         {
             modifier = 0;
         }
-        else if (cur_speed > 8)
+        else if (speed > 8)
         {
             modifier = .3f;
         }
-        else if (cur_speed > 7)
+        else if (speed > 7)
         {
             modifier = .5f;
         }
-        else if (cur_speed > 6)
+        else if (speed > 6)
         {
             modifier = .7f;
         }
-        else if (cur_speed > 5)
+        else if (speed > 5)
         {
             modifier = 1f;
         }
